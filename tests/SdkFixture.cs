@@ -4,6 +4,7 @@ using System.Net;
 using System.Threading.Tasks;
 using Backend;
 using BraroNia.RPC;
+using BraroNia.Services.Accounts.Sdk;
 using Generated.LanreVio;
 using UnityEngine;
 using Xunit;
@@ -29,6 +30,7 @@ namespace Tests
                 .AddAccountsIntegration().AddPaymentIntegration().AddMailIntegration().ArenaIntegration()
                 .AddAgreementIntegration().AddCloudSaveIntegration();
             RPCClient.GlobalProxy = null;
+            AccountSdkController.ShowLoadingTransformParent = new GameObject("Canvas").transform;
         }
 
         public Exception GetSdkBeforeStart { get; }

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -35,6 +34,8 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
+
+        public GameObject gameObject => this;
 
         public bool activeSelf { get; private set; } = true;
 
@@ -85,11 +86,11 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         /// <summary>
-        /// Runs the coroutine on a background thread, sleeping through each WaitForSeconds.
+        /// Runs the coroutine in the background, waiting out each WaitForSeconds.
         /// </summary>
         public void StartCoroutine(IEnumerator routine)
         {
-            Task.Run(() =>
+            Task.Run(async () =>
             {
                 try
                 {
@@ -97,7 +98,7 @@ namespace UnityEngine
                     {
                         if (routine.Current is WaitForSeconds wait)
                         {
-                            Thread.Sleep(TimeSpan.FromSeconds(wait.Seconds));
+                            await Task.Delay(TimeSpan.FromSeconds(wait.Seconds));
                         }
                     }
                 }
