@@ -27,6 +27,18 @@ namespace UnityEngine.UI
         public bool interactable { get; set; } = true;
 
         public Image image => GetComponent<Image>();
+
+        /// <summary>
+        /// Stores a new value and raises the change event, as the engine does when a value changes.
+        /// </summary>
+        protected void SetValue<T>(ref T field, T value, UnityEvent<T> changed)
+        {
+            if (!EqualityComparer<T>.Default.Equals(field, value))
+            {
+                field = value;
+                changed.Invoke(value);
+            }
+        }
     }
 
     public class Button : Selectable
@@ -43,14 +55,7 @@ namespace UnityEngine.UI
         public bool isOn
         {
             get => on;
-            set
-            {
-                if (on != value)
-                {
-                    on = value;
-                    onValueChanged.Invoke(value);
-                }
-            }
+            set => SetValue(ref on, value, onValueChanged);
         }
     }
 
@@ -73,14 +78,7 @@ namespace UnityEngine.UI
         public string text
         {
             get => value;
-            set
-            {
-                if (this.value != value)
-                {
-                    this.value = value;
-                    onValueChanged.Invoke(value);
-                }
-            }
+            set => SetValue(ref this.value, value, onValueChanged);
         }
     }
 
@@ -100,14 +98,7 @@ namespace UnityEngine.UI
         public int value
         {
             get => selected;
-            set
-            {
-                if (selected != value)
-                {
-                    selected = value;
-                    onValueChanged.Invoke(value);
-                }
-            }
+            set => SetValue(ref selected, value, onValueChanged);
         }
 
         /// <summary>
