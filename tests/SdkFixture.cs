@@ -26,6 +26,10 @@ namespace Tests
             Application.identifier = "com.braronia.zhmr.huawei";
             Application.version = "2.3.4";
             RPCClient.GlobalProxy = new WebProxy($"http://127.0.0.1:{port}");
+            var cacheFile = Path.Combine(Application.persistentDataPath, "braronia_cache.json");
+            File.WriteAllText(cacheFile, "{");
+            FailedStart = Record.Exception(() => BraroNiaService.Bootstrap(SystemLanguage.ChineseSimplified, true).GetAwaiter().GetResult());
+            File.Delete(cacheFile);
             Sdk = BraroNiaService.Bootstrap(SystemLanguage.ChineseSimplified, true).Result
                 .AddAccountsIntegration().AddPaymentIntegration().AddMailIntegration().ArenaIntegration()
                 .AddAgreementIntegration().AddCloudSaveIntegration();
@@ -34,6 +38,11 @@ namespace Tests
         }
 
         public Exception GetSdkBeforeStart { get; }
+
+        /// <summary>
+        /// What a start that failed to initialize, on a cache file cut short, threw.
+        /// </summary>
+        public Exception FailedStart { get; }
 
         public BackendServer Backend { get; }
 

@@ -48,6 +48,7 @@ namespace Tests
         public async Task StartSharesOneServiceAndOnlyTheFirstBootstrapCounts()
         {
             Assert.NotNull(fixture.GetSdkBeforeStart);
+            Assert.IsType<JsonSerializationException>(fixture.FailedStart);
             Assert.Same(fixture.Sdk, BraroNiaService.GetSdk());
             Assert.Same(fixture.Sdk, await BraroNiaService.Bootstrap("{}", SystemLanguage.English));
             Assert.Equal("ChineseSimplified", fixture.Sdk.Core.Context.GameLang);

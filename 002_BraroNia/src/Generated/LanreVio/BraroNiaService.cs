@@ -133,9 +133,18 @@ namespace Generated.LanreVio
             }
             // Sdk is assigned before EnsureInitialized completes. A Bootstrap call made during
             // that await gets this same instance, possibly before initialization has finished.
-            // isTestUid chooses the staging gateway over production.
+            // isTestUid chooses the staging gateway over production. A failed initialization
+            // clears Sdk again, so a later Bootstrap starts over.
             Sdk = new(isTestUid ? "http://gateway.staging.example" : "https://api.production.example", config, language);
-            await Sdk.Core.EnsureInitialized();
+            try
+            {
+                await Sdk.Core.EnsureInitialized();
+            }
+            catch
+            {
+                Sdk = null;
+                throw;
+            }
             return Sdk;
         }
 
