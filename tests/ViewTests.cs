@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using BraroNia.Services.Accounts.Localize;
 using BraroNia.Services.Accounts.Sdk;
@@ -123,6 +124,7 @@ namespace Tests
                 view.LoginBtn.onClick.Invoke();
                 await Task.Delay(300);
                 Assert.False(Accounts.HasLoggedIn);
+                Assert.True(view.PrivacyPolicyToggle.gameObject.activeSelf);
                 view.PrivacyPolicyToggle.isOn = true;
                 view.LoginBtn.onClick.Invoke();
                 await Until(() => Accounts.HasLoggedIn);
@@ -199,6 +201,8 @@ namespace Tests
                 EventSystem.AddListener(NewUIEventEnum.OpenAccountDataView, () => dataOpened = true);
                 view.ExitBtn.onClick.Invoke();
                 Assert.True(dataOpened);
+                typeof(ChangeEmailView).GetMethod("OnDestroy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, null);
+                Assert.DoesNotContain(CommonUiUtil.WaitSmsTextAction?.GetInvocationList() ?? [], handler => handler.Target == view);
             }
             finally
             {
@@ -279,6 +283,10 @@ namespace Tests
                 var oauthView = InfoView();
                 Assert.True(oauthView.CloudSaveInfoBtn.transform.parent.gameObject.activeSelf);
                 Assert.Equal(138.85f, oauthView.scrollRect.GetComponent<RectTransform>().offsetMin.y);
+                Assert.StartsWith("你正在使用渠道账号", oauthView.DetailText.text);
+                Localization.Instance.ChangeLanguage(ClientLanguage.English);
+                Localization.Instance.ChangeLanguage(ClientLanguage.Chinese);
+                Assert.StartsWith("你正在使用渠道账号", oauthView.DetailText.text);
                 var printed = await SdkFixture.Printed(() =>
                 {
                     oauthView.CloudSaveInfoBtn.onClick.Invoke();

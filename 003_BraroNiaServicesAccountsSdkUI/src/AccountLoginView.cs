@@ -150,7 +150,9 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             // a null anywhere in the config chain hides it.
             GotoChangePasswordViewBtn.gameObject.SetActive(AccountStateManager.Instance.Config?.Distro?.Profiles?.Password.Editable == EditableKind.AllowModify);
             Debug.Log($"set GotoChangePasswordViewBtn status: {AccountStateManager.Instance.Config?.Distro?.Profiles?.Password.Editable == EditableKind.AllowModify}");
-            PrivacyPolicyToggle.gameObject.SetActive(false);
+            // The consent toggle shows only when login waits for consent, that is unless the
+            // privacy policy is AutoShow.
+            PrivacyPolicyToggle.gameObject.SetActive(AccountStateManager.Instance.Config.Distro.ShowPrivacyPolicy != PrivacyPolicyKind.AutoShow);
             
             // With OAuth-only login and nobody signed in, the view is hidden again right after
             // being shown.

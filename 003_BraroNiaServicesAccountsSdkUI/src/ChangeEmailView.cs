@@ -69,7 +69,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             CloudSaveUiUtil.AddLocalize(NewEmailInputField.transform.Find("Placeholder").GetComponent<Text>(), "cloudsave/new_email");
             CloudSaveUiUtil.AddLocalize(ChangeEmailBtn.transform.Find("Text").GetComponent<Text>(), "cloudsave/change_email");
             CloudSaveUiUtil.AddLocalize(VerificationCodeInputField.transform.Find("Placeholder").GetComponent<Text>(), "cloudsave/enter_verification_code");
-            CloudSaveUiUtil.AddLocalize(VerificationCodeInputField.transform.Find("Text").GetComponent<Text>(), "cloudsave/send_sms");
+            CloudSaveUiUtil.AddLocalize(SendVerificationCodeBtn.transform.Find("Text").GetComponent<Text>(), "cloudsave/send_sms");
             CloudSaveUiUtil.AddLocalize(PasswordInputField.transform.Find("Placeholder").GetComponent<Text>(), "cloudsave/password");
             CloudSaveUiUtil.AddLocalize(VerificationCodeInputField.transform.Find("Placeholder").GetComponent<Text>(), "cloudsave/enter_verification_code");
             CloudSaveUiUtil.AddLocalize(SendVerificationCodeBtn.transform.Find("Text").GetComponent<Text>(), "cloudsave/send_sms");
@@ -107,6 +107,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             }
             else
             {
+                EmailInputField.gameObject.SetActive(true);
                 EmailInputField.text = AccountStateManager.Instance.State.User.Email;
             }
 
@@ -147,6 +148,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
 
         private void OnDestroy()
         {
+            CommonUiUtil.WaitSmsTextAction -= ShowVerificationCodeIntervalText;
         }
     }
 }

@@ -43,14 +43,14 @@ namespace BraroNia.Services.Accounts.Sdk.UI
                 CloudSaveInfoBtn.transform.parent.gameObject.SetActive(false);
                 scrollRectRectTransform.offsetMin = new Vector2(30, 30);
             }
-            // The text is set now and again on every language change; OnDestroy removes that
-            // handler.
-            SolveCnText();
-
-            Localization.Instance.OnLocalizeEvent += SolveCnText;
             CloudSaveUiUtil.AddLocalize(transform.Find("Title/Text").GetComponent<Text>(), "cloudsave/account&cloudsave");
             CloudSaveUiUtil.AddLocalize(DetailText, "cloudsave/braronia_account_info");
             CloudSaveUiUtil.AddLocalize(CloudSaveInfoBtn.transform.Find("Text").GetComponent<Text>(), "cloudsave/more_cloudsave_info");
+            // The text is set now and again on every language change, after the localizer above so
+            // that the mode's text wins; OnDestroy removes that handler.
+            SolveCnText();
+
+            Localization.Instance.OnLocalizeEvent += SolveCnText;
             base.InitView();
         }
         private void SolveCnText()
