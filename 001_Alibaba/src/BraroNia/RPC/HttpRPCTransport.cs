@@ -48,11 +48,11 @@ namespace BraroNia.RPC
         {
             set
             {
-                co = value;
+                clientCertificates = value;
             }
         }
         static System.Random dnsPickerRand = new System.Random();
-        private X509CertificateCollection co;
+        private X509CertificateCollection clientCertificates;
         /// <summary>
         /// The explicit proxy wins over RPCClient.GlobalProxy, and with neither set no proxy is
         /// assigned. The certificate policy and useCustomDNS apply only when
@@ -61,15 +61,15 @@ namespace BraroNia.RPC
         public HttpRPCTransport(string url, IWebProxy proxy, bool useCustomDNS, RPCClient.CertificateValidationPolicy certPolicy)
         {
             serverURL = url;
-            IWebProxy p = null;
+            IWebProxy effectiveProxy = null;
 
             if (proxy != null)
             {
-                p = proxy;
+                effectiveProxy = proxy;
             }
             else if (RPCClient.GlobalProxy != null)
             {
-                p = RPCClient.GlobalProxy;
+                effectiveProxy = RPCClient.GlobalProxy;
             }
 			
             if (!SafeDNSResolver.IsOSSupported())
@@ -78,17 +78,17 @@ namespace BraroNia.RPC
 				
                 // On this path the handler keeps its default certificate validation and DNS
                 // resolution.
-                var t = new HttpClientHandler
+                var defaultHandler = new HttpClientHandler
                 {
                     AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate,
                 };
                 
-                if (p != null)
+                if (effectiveProxy != null)
                 {
-                    t.Proxy = p;
+                    defaultHandler.Proxy = effectiveProxy;
                 }
 
-                InternalClient = new HttpClient(t);
+                InternalClient = new HttpClient(defaultHandler);
 
                 InternalClient.BaseAddress = new Uri(serverURL);
                 return;
@@ -100,9 +100,9 @@ namespace BraroNia.RPC
                 AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate,
             };
 
-            if (p != null)
+            if (effectiveProxy != null)
             {
-                handler.Proxy = p;
+                handler.Proxy = effectiveProxy;
             }
 
             switch (certPolicy)
@@ -181,8 +181,8 @@ namespace BraroNia.RPC
 					{
 						// Next() is never negative, so the index is in range. With 3 addresses and
 						// Next() = 7, 7 % 3 = 1 picks the second address.
-						var r = dnsPickerRand.Next() % resolvedIps.Length;
-						socketEventArgs.RemoteEndPoint = new IPEndPoint(resolvedIps [r], ctx.DnsEndPoint.Port);
+						var index = dnsPickerRand.Next() % resolvedIps.Length;
+						socketEventArgs.RemoteEndPoint = new IPEndPoint(resolvedIps [index], ctx.DnsEndPoint.Port);
 					}
 				}
 

@@ -92,7 +92,7 @@ namespace Alibaba.pdns.Android
         {
             bool isAttached = TryAttachToJvm();
             AndroidJavaClass wrapper = getAliDnsWrapper();
-            List<string> emptyResult = null;
+            List<string> result = null;
 
             if (wrapper != null)
             {
@@ -100,13 +100,13 @@ namespace Alibaba.pdns.Android
                 try
                 {
                     string ips = wrapper.CallStatic<string>("getIPsV4ByHost", hostName);
-                    emptyResult = new List<string>();
+                    result = new List<string>();
 
                     string[] ipArray = ips.Split(';');
                     for (int i = 0; i < ipArray.Length; i++)
                     {
                         if (ipArray[i] != null && !ipArray[i].Equals(""))
-                            emptyResult.Add(ipArray[i]);
+                            result.Add(ipArray[i]);
                     }
 
 
@@ -123,7 +123,7 @@ namespace Alibaba.pdns.Android
                 AndroidJNI.DetachCurrentThread();
             }
 
-            return emptyResult;
+            return result;
         }
         
         
