@@ -204,8 +204,7 @@ namespace BraroNia.RPC
 
 				// ownsSocket is true, so disposing the returned stream also closes the connected
 				// socket.
-				var ret = new NetworkStream(socketEventArgs.ConnectSocket, true);
-				return ret;
+				return new NetworkStream(socketEventArgs.ConnectSocket, true);
 			}
 			catch(Exception ex)
 			{
@@ -249,9 +248,8 @@ namespace BraroNia.RPC
                     {
                         if (!response.IsSuccessStatusCode)
                         {
-                            var errCode = response.StatusCode;
                             var msg = await response.Content.ReadAsStringAsync();
-                            throw new RPCHttpRequestException(errCode, msg);
+                            throw new RPCHttpRequestException(response.StatusCode, msg);
                         }
                         // The body is copied out because the response is disposed when this using
                         // block ends.

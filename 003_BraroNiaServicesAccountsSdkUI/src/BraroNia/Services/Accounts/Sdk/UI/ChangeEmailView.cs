@@ -59,7 +59,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
                 }
             }
 
-            PasswordDiffGa.gameObject.SetActive(false);
+            PasswordDiffGa.SetActive(false);
             ExitBtn.onClick.AddListener(ClickExitBtn);
             SendVerificationCodeBtn.onClick.AddListener(ClickSendVerificationCodeBtn);
             ChangeEmailBtn.onClick.AddListener(ClickChangeEmailBtn);
@@ -71,8 +71,6 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             CloudSaveUiUtil.AddLocalize(VerificationCodeInputField.transform.Find("Placeholder").GetComponent<Text>(), "cloudsave/enter_verification_code");
             CloudSaveUiUtil.AddLocalize(SendVerificationCodeBtn.transform.Find("Text").GetComponent<Text>(), "cloudsave/send_sms");
             CloudSaveUiUtil.AddLocalize(PasswordInputField.transform.Find("Placeholder").GetComponent<Text>(), "cloudsave/password");
-            CloudSaveUiUtil.AddLocalize(VerificationCodeInputField.transform.Find("Placeholder").GetComponent<Text>(), "cloudsave/enter_verification_code");
-            CloudSaveUiUtil.AddLocalize(SendVerificationCodeBtn.transform.Find("Text").GetComponent<Text>(), "cloudsave/send_sms");
             base.InitView();
         }
 

@@ -127,7 +127,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
         public void SetTitleGa(GameObject ga)
         {
             // Exactly one title image stays visible: the one identical to ga.
-            foreach (var image in ImageGas) image.gameObject.SetActive(ga == image);
+            foreach (var image in ImageGas) image.SetActive(ga == image);
         }
 
         public void OnDestroy()
